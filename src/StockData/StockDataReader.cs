@@ -16,11 +16,12 @@ namespace StockDataDownloader.StockData
             try
             {
                 using (WebClient wc = new WebClient())
-                using (Stream stream = wc.OpenRead(string.Format("https://www.alphavantage.co/query?function={0}&symbol={1}&apikey={2}&outputsize={3}&datatype=csv",
+                using (Stream stream = wc.OpenRead(string.Format("{4}?function={0}&symbol={1}&apikey={2}&outputsize={3}&datatype=csv",
                     ConfigurationManager.AppSettings["Function"],
                     trade,
                     ConfigurationManager.AppSettings["ApiKey"],
-                    ConfigurationManager.AppSettings["Mode"])))
+                    ConfigurationManager.AppSettings["Mode"],
+                    ConfigurationManager.AppSettings["ApiUrl"])))
                 using (StreamReader reader = new StreamReader(stream))
                 {
                     var result = reader.ReadLine();
