@@ -71,13 +71,13 @@ namespace StockDataDownloader.Tests
         [Fact]
         public void DownloadAndExportWritesHeaderOnceThenEveryDayOfEveryStock()
         {
-            WriteStocks("NYSE;IBM;International Business Machines;USA", "NASDAQ;MSFT;Microsoft;USA");
+            WriteStocks("NYSE;IBM;International Business Machines;USA", "NASDAQ;MSFT;Microsoft, Corp.;USA");
             Run();
             var lines = Output();
             Assert.Equal("Date,Year,Month,Day,Exchange,Trade,Name,Country,Open,High,Low,Close,Volume", lines[0]);
             Assert.Equal(11, lines.Length);
             Assert.Equal("2026-12-11,2026,12,11,NYSE,IBM,International Business Machines,USA,232.60,233.90,230.20,231.05,3650980", lines[1]);
-            Assert.Equal(5, lines.Count(x => x.Contains(",NASDAQ,MSFT,Microsoft,USA,")));
+            Assert.Equal(5, lines.Count(x => x.Contains(",NASDAQ,MSFT,\"Microsoft, Corp.\",USA,")));
         }
 
         [Fact]

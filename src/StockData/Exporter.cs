@@ -33,7 +33,7 @@ namespace StockDataDownloader.StockData
                 // Write header
                 if (requiresHeader)
                 {
-                    tw.WriteLine(string.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, new List<string>() { "Date", "Year", "Month", "Day" }.Union(header).Union(new List<string>() { "Open", "High", "Low", "Close", "Volume" })));
+                    tw.WriteLine(string.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, new List<string>() { "Date", "Year", "Month", "Day" }.Union(header).Union(new List<string>() { "Open", "High", "Low", "Close", "Volume" }).Select(Quote)));
                 }
 
                 foreach (var stock in stocks.OrderBy(x => x.Name))
@@ -46,11 +46,17 @@ namespace StockDataDownloader.StockData
 
                     foreach (var s in stock.Data)
                     {
-                        var currentLine = string.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, new List<string>() { s.Date.ToString("yyyy-MM-dd"), s.Date.Year.ToString(), s.Date.Month.ToString(), s.Date.Day.ToString(), stock.Exchange, stock.Trade, stock.Name }.Concat(stock.AdditionalData).Concat(new List<string>() { s.Open, s.High, s.Low, s.Close, s.Volume }));
+                        var currentLine = string.Join(CultureInfo.CurrentCulture.TextInfo.ListSeparator, new List<string>() { s.Date.ToString("yyyy-MM-dd"), s.Date.Year.ToString(), s.Date.Month.ToString(), s.Date.Day.ToString(), stock.Exchange, stock.Trade, stock.Name }.Concat(stock.AdditionalData).Concat(new List<string>() { s.Open, s.High, s.Low, s.Close, s.Volume }).Select(Quote));
                         tw.WriteLine(currentLine);
                     }
                 }
             }
+        }
+
+        // A field holding the list separator or a quote is written in quotes, its quotes doubled
+        private static string Quote(string field)
+        {
+            return field != null && (field.Contains(CultureInfo.CurrentCulture.TextInfo.ListSeparator) || field.Contains("\"")) ? "\"" + field.Replace("\"", "\"\"") + "\"" : field;
         }
     }
 }
